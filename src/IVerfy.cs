@@ -1,0 +1,7 @@
+namespace DALLALIN.RMS.LicenseKey
+{
+    interface IVerfy
+    {
+        VerfyStatus Verify(LicenseDTO dto);
+    }
+}

@@ -608,7 +608,7 @@ namespace DALLALIN.RMS.LicenseKey
             sbr.AppendLine();
             sbr.AppendFormat("\t安卓Pad {0}；好秘书 {1}；门店数: {2}；", PADCount, HMSCount, ShopCount);
             sbr.AppendLine();
-            sbr.AppendFormat("许可类型:{0}", (VersionType == VersionTypeEnum.Play ? "演示版" : (VersionType == VersionTypeEnum.Trial ? "试用版" : "正式版")));
+            sbr.AppendFormat("许可类型:{0}", (VersionType == VersionTypeEnum.Play ? "演示版" : (VersionType == VersionTypeEnum.Test ? "试用版" : "正式版")));
             sbr.AppendLine();
             sbr.AppendFormat("许可连锁类型:{0}", (KeyChainType == EKeyChainType.None ? "单店版" : (KeyChainType == EKeyChainType.RMS ? "连锁门店" : "连锁总部")));
             return sbr.ToString();

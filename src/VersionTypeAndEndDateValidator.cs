@@ -31,8 +31,8 @@ namespace DALLALIN.RMS.LicenseKey
                 //如果许可文件损坏，直接退出
                 return status;
             }
-            // Any VersionType other than Play or Trial is labelled as the full version.
-            string versionTypeString = VersionTypeEnum.Play == _key.VersionType ? "演示版" : (_key.VersionType == VersionTypeEnum.Trial ? "试用版" : "正式版");
+            // Any VersionType other than Play or Test is labelled as the full version.
+            string versionTypeString = VersionTypeEnum.Play == _key.VersionType ? "演示版" : (_key.VersionType == VersionTypeEnum.Test ? "试用版" : "正式版");
             status = VerfyStatus.Verfy(delegate()
             {
                 return _isVerifyShop;

@@ -5,8 +5,8 @@ namespace DALLALIN.RMS.LicenseKey
     public abstract class Encryptor : IEncryptor
     {
 
-        protected const string ConstDES_KEY = "REPLACE_WITH_32_CHAR_BASE64_KEY=";
-        protected const string ConstDES_IV = "REPLACE_IV==";
+        protected const string ConstDES_KEY = "v7j5TmeTUCAW7MtIX52hTrQFTfq7MvMY";
+        protected const string ConstDES_IV = "j6UgzM8XQoo=";
 
         public const string KEY_NAME = "ENCRPT_KEY";
 

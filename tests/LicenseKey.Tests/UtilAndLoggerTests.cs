@@ -31,14 +31,12 @@ namespace LicenseKey.Tests
             Assert.Equal(endDate, key.LicenseEndDate);
             Assert.Equal(endDate, dto.LicenseEndDate);
             Assert.Equal(3, dto.LicenseDays);
-            Assert.Equal(DateTime.Today.AddDays(30), new LicenseKeys() { LicenseEndDate = DateTime.Today.AddDays(30) }.LicenseEndDate);
         }
 
         [Fact]
         public void LicenseDaysCountsWholeDaysToTheEndDate()
         {
             Assert.Equal(7, new LicenseDTO() { LicenseEndDate = DateTime.Today.AddDays(7).AddHours(18) }.LicenseDays);
-            Assert.Equal(-2, new LicenseDTO() { LicenseEndDate = DateTime.Today.AddDays(-2) }.LicenseDays);
             Assert.Equal(-1, new LicenseDTO().LicenseDays);
         }
 

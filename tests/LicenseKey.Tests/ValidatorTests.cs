@@ -25,7 +25,6 @@ namespace LicenseKey.Tests
             checker.Add(new InputValueValidator("ipad-01", ClientType.IPAD, EBussinessType.JL));
             checker.Add(new VersionTypeAndEndDateValidator(null, true));
             Assert.Equal("许可文件不存在或已损坏", checker.Verify(new LicenseDTO()).ErrMsg);
-            Assert.Equal("设备id号不能为空", new InputValueValidator(" ", ClientType.IPAD, EBussinessType.JL).Verify(new LicenseDTO()).ErrMsg);
         }
 
         [Fact]

@@ -21,11 +21,6 @@ namespace LicenseKey.Tests
         private readonly string _regLicenseBody = Util.GetRegLicenseBody();
         private readonly DateTime _regEndDate = Util.GetRegEndDate();
 
-        protected LicenseTestBase()
-        {
-            File.Delete(ConfigFile);
-        }
-
         public void Dispose()
         {
             File.Delete(ConfigFile);

@@ -182,7 +182,7 @@ namespace DALLALIN.RMS.LicenseKey
 
         private void GetExistClientCount()
         {
-            if (EnabledDevices != null && EnabledDevices.Count > 0)
+            if (EnabledDevices != null)
             {
                 var count = 0;
                 foreach (ClientType type in Enum.GetValues(typeof(ClientType)))
@@ -316,7 +316,7 @@ namespace DALLALIN.RMS.LicenseKey
             ReadFile();
             lock (sync)
             {
-                var e = DisenabledDevices.Find(_ => _.ClientId.Equals(device.ClientId, StringComparison.CurrentCultureIgnoreCase));
+                var e = DisenabledDevices.Find(_ => _.ClientId.Equals(device.ClientId, StringComparison.CurrentCultureIgnoreCase) && _.ClientType == device.ClientType);
                 if (e != null)
                 {
                     DisenabledDevices.Remove(e);
@@ -350,7 +350,7 @@ namespace DALLALIN.RMS.LicenseKey
             try
             {
                 IFormatter formatter = new BinaryFormatter();
-                using (Stream stream = new FileStream(fileName, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
+                using (Stream stream = new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite))
                 {
                     formatter.Serialize(stream, obj);
                     stream.Flush();
@@ -375,6 +375,7 @@ namespace DALLALIN.RMS.LicenseKey
             {
                 EnabledDevices = new List<ClientInfo>();
                 DisenabledDevices = new List<ClientInfo>();
+                GetExistClientCount();
                 return;
             }
             EnabledDevices = list.EnabledDevices;
@@ -395,7 +396,7 @@ namespace DALLALIN.RMS.LicenseKey
             {
                 return null;
             }
-            DeviceList list = new DeviceList();
+            DeviceList list = null;
             try
             {
                 IFormatter formatter = new BinaryFormatter();

@@ -33,7 +33,7 @@ namespace DALLALIN.RMS.LicenseKey
         /// </summary>
         protected string DES_IV
         {
-            get { return string.IsNullOrEmpty(ConstDES_IV) ? ConstDES_IV : _DES_IV; }
+            get { return string.IsNullOrEmpty(_DES_IV) ? ConstDES_IV : _DES_IV; }
             set { _DES_IV = value; }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using DALLALIN.RMS.LicenseKey;
 using Xunit;
@@ -69,8 +70,27 @@ namespace LicenseKey.Tests
             devices = DevicesAllowing(2);
             Assert.Empty(devices.EnabledDevices);
             Assert.Equal("ipad-01", devices.DisenabledDevices.Single().ClientId);
+            devices.AddDisableDevice(new ClientInfo() { ClientId = "ipad-01", ClientType = ClientType.PAD });
+            devices.RemoveDisenabledDevice(new ClientInfo() { ClientId = "ipad-01", ClientType = ClientType.PAD });
+            Assert.Equal(ClientType.IPAD, devices.DisenabledDevices.Single().ClientType);
             devices.RemoveDisenabledDevice(Ipad("ipad-01"));
             Assert.Empty(DevicesAllowing(2).DisenabledDevices);
+            Assert.DoesNotContain("ipad-01", File.ReadAllText(ConfigFile));
+        }
+
+        [Fact]
+        public void CountFollowsTheFileAsAnotherProgramLeavesIt()
+        {
+            ClientLicenseManager devices = DevicesAllowing(1);
+            devices.AddEnableDevice(Ipad("ipad-01"));
+            DevicesAllowing(1).UpdateDevice("ipad-01", ClientType.IPAD, 1);
+
+            devices.AddEnableDevice(Ipad("ipad-02"));
+            Assert.Equal(1, devices.ExistClientCount[ClientType.IPAD]);
+
+            File.WriteAllText(ConfigFile, "");
+            devices.AddEnableDevice(Ipad("ipad-03"));
+            Assert.Equal("ipad-03", DevicesAllowing(1).EnabledDevices.Single().ClientId);
         }
 
         [Fact]

@@ -70,8 +70,9 @@ namespace LicenseKey.Tests
             devices = DevicesAllowing(2);
             Assert.Empty(devices.EnabledDevices);
             Assert.Equal("ipad-01", devices.DisenabledDevices.Single().ClientId);
-            devices.AddDisableDevice(new ClientInfo() { ClientId = "ipad-01", ClientType = ClientType.PAD });
-            devices.RemoveDisenabledDevice(new ClientInfo() { ClientId = "ipad-01", ClientType = ClientType.PAD });
+            ClientInfo padWithSameId = new ClientInfo() { ClientId = "ipad-01", ClientType = ClientType.PAD };
+            devices.AddDisableDevice(padWithSameId);
+            devices.RemoveDisenabledDevice(padWithSameId);
             Assert.Equal(ClientType.IPAD, devices.DisenabledDevices.Single().ClientType);
             devices.RemoveDisenabledDevice(Ipad("ipad-01"));
             Assert.Empty(DevicesAllowing(2).DisenabledDevices);

@@ -24,7 +24,8 @@ namespace LicenseKey.Tests
         {
             DESEncryptor encryptor = new DESEncryptor();
 
-            Assert.Equal("许可解密失败,可能许可文件已被篡改或已损坏", Assert.Throws<KeyMessageException>(() => encryptor.Decrypt("not base64!")).Message);        }
+            Assert.Equal("许可解密失败,可能许可文件已被篡改或已损坏", Assert.Throws<KeyMessageException>(() => encryptor.Decrypt("not base64!")).Message);
+        }
 
         [Fact]
         public void CreateMapsEachFlag()

@@ -551,7 +551,6 @@ namespace DALLALIN.RMS.LicenseKey
             {
                 msg = "没有找到要替换的设备";
                 dto.PromptMsg = msg;
-                ;
                 dto.ClientInfos = ClientLicenseManager.Instance.EnabledDevices.FindAll(g => g.ClientType == type);
                 dto.IsSuccess = false;
             }

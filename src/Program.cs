@@ -1,5 +1,3 @@
-using DALLALIN.RMS.LicenseKey;
-
 namespace DALLALIN.RMS.LicenseKey
 {
     static class Program

@@ -154,10 +154,10 @@ namespace DALLALIN.RMS.LicenseKey
         /// Enum.TryParse accepts any numeric string, so a number with no named member comes back as
         /// that raw value. The out argument always replaces the initial IPAD value.
         /// </summary>
-        public ClientType ChangeValueToClientType(int o)
+        public ClientType ChangeValueToClientType(int value)
         {
             ClientType type = ClientType.IPAD;
-            Enum.TryParse<ClientType>(o.ToString(),out type);    
+            Enum.TryParse<ClientType>(value.ToString(),out type);    
             return type;
         }
     }

@@ -36,7 +36,6 @@ namespace DALLALIN.RMS.LicenseKey
                 _clientCount.Add(type, 0);
             }
             ReadFile();
-            GetExistClientCount();
             GetClientCount();
         }
 
